@@ -170,7 +170,7 @@ namespace GALREVAN.Metadata.Business.MetadataFilterHelper
                     return "<=";
                 case "EQ":
                     return "=";
-                case "NQE":
+                case "NEQ":
                     return "<>";
                 case "LT":
                     return "<";
