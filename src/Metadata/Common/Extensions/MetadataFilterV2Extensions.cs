@@ -106,9 +106,8 @@ public static class MetadataFilterV2Extensions
         {
             return strWhere;
         }
-        // Each compare begins with the link operator. Cutting three characters fits "AND" but not
-        // "OR" or an empty link, so the result depends on LinkCombineOperators.
-        return strWhere.Substring(3, strWhere.Length - 3);
+        // Each compare begins with the link operator and a space; both are cut from the first.
+        return strWhere.Substring(GetCombineOperator(filterObject.LinkCombineOperators).Length + 1);
     }
 
     private static string BuildCompare(int indexQuery,int indexFilter, int indexCompare, MetadataFilterObject filterObject, Dictionary<string, object> conditionParameters)
