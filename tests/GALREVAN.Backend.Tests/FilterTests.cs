@@ -94,6 +94,7 @@ public class FilterTests
         var query = new Query();
         query.MetaDataQueries.Add(new MetadataFilterQuery
         {
+            CombineOperators = "OR",
             LinkCombineOperators = "AND",
             Filters =
             {
@@ -102,6 +103,7 @@ public class FilterTests
                 Filter("Tags", "OR", ("LIST", "INCLUDE", "x"), ("TEXT", "LT", "b")),
             }
         });
+        query.MetaDataQueries.Add(new MetadataFilterQuery { LinkCombineOperators = "OR", Filters = { Filter("Title", "AND", ("TEXT", "EQ", "a")) } });
         var parameters = new Dictionary<string, object>();
 
         var condition = query.BuildMetadataV2Query<Document>(parameters);
@@ -110,9 +112,11 @@ public class FilterTests
         Assert.Contains("[DateTimeValue]  >= @FieldValues_0_0_0) AND  ([MetaFieldName] = @MetaFieldName_0_0_1 AND [DoubleValue]  <> @FieldValues_0_0_1)", condition);
         Assert.Contains("OR ( ([MetaFieldName] = @MetaFieldName_0_1_0 AND [GuidValue]  = @FieldValues_0_1_0) ) OR", condition);
         Assert.Contains("[FieldValues] LIKE N'%' + @FieldValues_0_2_0 + '%') OR  ([MetaFieldName] = @MetaFieldName_0_2_1 AND [FieldValues]  < @FieldValues_0_2_1)", condition);
-        Assert.EndsWith(")) >= @GroupCheck_0) ", condition);
+        Assert.Contains(")) >= @GroupCheck_0) OR ((SELECT COUNT(1) FROM [MetadataEntity]", condition);
+        Assert.EndsWith("([MetaFieldName] = @MetaFieldName_1_0_0 AND [FieldValues]  = @FieldValues_1_0_0) ) )) >= @GroupCheck_1) ", condition);
         Assert.Equal(condition.Count(x => x == '('), condition.Count(x => x == ')'));
         Assert.Equal(("Document", "3"), (parameters["@OriginalType"], parameters["@GroupCheck_0"]));
+        Assert.Equal("1", parameters["@GroupCheck_1"]);
         Assert.Equal(new DateTime(2024, 1, 31), parameters["@FieldValues_0_0_0"]);
         Assert.Equal(5.5, parameters["@FieldValues_0_0_1"]);
         Assert.Equal(Guid.Parse("0f8fad5b-d9cb-469f-a165-70867728950e"), parameters["@FieldValues_0_1_0"]);
