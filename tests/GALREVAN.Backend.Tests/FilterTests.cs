@@ -62,8 +62,10 @@ public class FilterTests
     public void BuildMetadataQuery_CountsMatchesPerGroup_OverTheJsonColumn()
     {
         var parameters = new Dictionary<string, object>();
+        var query = TwoGroups();
+        query.MetaDataQueries.Add(new MetadataFilterQuery { CombineOperators = "OR" });
 
-        var condition = TwoGroups().BuildMetadataQuery<Content>(parameters);
+        var condition = query.BuildMetadataQuery<Content>(parameters);
 
         Assert.StartsWith("((SELECT COUNT(*) FROM OPENJSON([MetadataContent])", condition);
         Assert.Contains(") >= @GroupCheck_0) OR (SELECT COUNT(*)", condition);
@@ -76,6 +78,7 @@ public class FilterTests
         Assert.Equal(new DateTime(2024, 1, 31), parameters["@FieldValue_0_0_0"]);
         Assert.Equal(5, parameters["@FieldValue_0_1_0"]);
         Assert.Equal(("Tags", "%x%"), (parameters["@FieldName_1_1_0"], parameters["@FieldValue_1_1_0"]));
+        Assert.Equal("%abc%", parameters["@FieldValue_1_0_0"]);
     }
 
     [Fact]
@@ -100,7 +103,7 @@ public class FilterTests
             {
                 Filter("Published", "AND", ("DATE", "GE", "2024-01-31"), ("NUMBER", "NEQ", "5.5")),
                 Filter("Owner", null, ("GUID", "EQ", "0f8fad5b-d9cb-469f-a165-70867728950e")),
-                Filter("Tags", "OR", ("LIST", "INCLUDE", "x"), ("TEXT", "LT", "b")),
+                Filter("Tags", "OR", ("LIST", "INCLUDE", "x"), ("TEXT", "LT", "b"), ("TEXT", "INCLUDE", "c")),
             }
         });
         query.MetaDataQueries.Add(new MetadataFilterQuery { LinkCombineOperators = "OR", Filters = { Filter("Title", "AND", ("TEXT", "EQ", "a")) } });
@@ -112,6 +115,7 @@ public class FilterTests
         Assert.Contains("[DateTimeValue]  >= @FieldValues_0_0_0) AND  ([MetaFieldName] = @MetaFieldName_0_0_1 AND [DoubleValue]  <> @FieldValues_0_0_1)", condition);
         Assert.Contains("OR ( ([MetaFieldName] = @MetaFieldName_0_1_0 AND [GuidValue]  = @FieldValues_0_1_0) ) OR", condition);
         Assert.Contains("[FieldValues] LIKE N'%' + @FieldValues_0_2_0 + '%') OR  ([MetaFieldName] = @MetaFieldName_0_2_1 AND [FieldValues]  < @FieldValues_0_2_1)", condition);
+        Assert.Contains("[FieldValues] LIKE N'%' + @FieldValues_0_2_2 + '%')", condition);
         Assert.Contains(")) >= @GroupCheck_0) OR ((SELECT COUNT(1) FROM [MetadataEntity]", condition);
         Assert.EndsWith("([MetaFieldName] = @MetaFieldName_1_0_0 AND [FieldValues]  = @FieldValues_1_0_0) ) )) >= @GroupCheck_1) ", condition);
         Assert.Equal(condition.Count(x => x == '('), condition.Count(x => x == ')'));

@@ -27,10 +27,10 @@ namespace GALREVAN.Metadata.Business.MetadataFilterHelper
                 var condition = BuildMetadataFilterCondition<T>(index, metadataFilterQuery, conditionParameters);
                 if (!string.IsNullOrEmpty(condition))
                 {
-                    // The index counts only groups that produced a condition. It also keys the
-                    // parameter names, and skipped groups add no parameters, so the names stay
-                    // unique.
-                    if (metadataFilterQueries.Count == index + 1)
+                    // The index counts only groups that produced a condition, so it is compared
+                    // with the number of groups that have filters. It also keys the parameter
+                    // names, and skipped groups add no parameters, so the names stay unique.
+                    if (metadataFilterQueries.Count(x => x.Filters.Any()) == index + 1)
                     {
                         whereCondition += condition;
                         break;
@@ -126,7 +126,9 @@ namespace GALREVAN.Metadata.Business.MetadataFilterHelper
                         break;
                     case "TEXT":
                         parameters.Add($"@FieldName_{indexFilterQuery}_{indexFilter}_{indexCompare}", metadataFilterObject.FieldName);
-                        parameters.Add($"@FieldValue_{indexFilterQuery}_{indexFilter}_{indexCompare}", metadataFilterObject.Compare[indexCompare].FieldValues);
+                        // INCLUDE maps to LIKE, so its value is wrapped in % to match anywhere in
+                        // the text.
+                        parameters.Add($"@FieldValue_{indexFilterQuery}_{indexFilter}_{indexCompare}", GetFieldOperator(metadataFilterObject.Compare[indexCompare].FieldOperator) == "LIKE" ? "%" + metadataFilterObject.Compare[indexCompare].FieldValues + "%" : metadataFilterObject.Compare[indexCompare].FieldValues);
                         condition += $"(FieldName = @FieldName_{indexFilterQuery}_{indexFilter}_{indexCompare} AND FieldValues {GetFieldOperator(metadataFilterObject.Compare[indexCompare].FieldOperator)} @FieldValue_{indexFilterQuery}_{indexFilter}_{indexCompare})";
                         break;
                     case "LIST":

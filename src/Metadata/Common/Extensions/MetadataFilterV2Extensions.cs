@@ -38,9 +38,9 @@ public static class MetadataFilterV2Extensions
             {
                 string indexField = "@GroupCheck_" + i;
                 // An AND group needs every filter to match, so the count of matching metadata rows
-                // must reach the filter count; for example, three filters need three rows. Any
-                // other link needs only one.
-                string indexValue = filterQueries[i].LinkCombineOperators == "AND" ? filterQueries[i].Filters.Count.ToString() : "1";
+                // must reach the count of filters that have compares; for example, three filters
+                // need three rows. Any other link needs only one.
+                string indexValue = filterQueries[i].LinkCombineOperators == "AND" ? filterQueries[i].Filters.Count(x => x.Compare?.Count > 0).ToString() : "1";
                 conditionParameters.Add(indexField, indexValue);
 
                 // The operator joining group i to the earlier groups comes from the
@@ -137,10 +137,10 @@ public static class MetadataFilterV2Extensions
                 conditionParameters.Add(valueField, Guid.Parse(filterObject.Compare[indexCompare].FieldValues));
                 break;
             default:
-                if (filterObject.Compare[indexCompare].DataType.ToUpper() == DataTypeConstants.List)
+                if (filterObject.Compare[indexCompare].DataType.ToUpper() == DataTypeConstants.List || oper == MetadataOperatorConstants.Like)
                 {
-                    // A LIST value is wrapped in % on both sides, so an INCLUDE (LIKE) compare
-                    // matches it anywhere in the stored text.
+                    // A LIST value, or any value compared with INCLUDE (LIKE), is wrapped in % on
+                    // both sides, so a LIKE compare matches it anywhere in the stored text.
                     item = $" ({condition} AND [FieldValues] {oper} N'%' + {valueField} + '%') ";
                 }
                 else
