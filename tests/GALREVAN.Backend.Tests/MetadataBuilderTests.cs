@@ -45,6 +45,9 @@ public class MetadataBuilderTests
         Assert.Equal(rows.Select(x => x.Id), fields.ConvertToMetadataEntities(App, "doc-1", "Document").Select(x => x.Id));
         Assert.Equal(3, rows.Select(x => x.Id).Distinct().Count());
         Assert.Equal(42d, rows[2].DoubleValue);
+        // Listed before its parent, the child is still stored once, under the parent's key.
+        var childFirst = new List<MetaField> { fields[1], fields[0], fields[2] }.ConvertToMetadataEntities(App, "doc-1", "Document").ToList();
+        Assert.Equal(rows.Select(x => $"{x.Id}:{x.SortOrder}").Order(), childFirst.Select(x => $"{x.Id}:{x.SortOrder}").Order());
 
         var stored = rows
             .Append(new MetadataEntity(App, "doc-2", "Document", fields[1], false))

@@ -193,8 +193,8 @@ namespace GALREVAN.Metadata.Common
                 // nothing.
                 sortOrder = sortOrder.PadLeft(3, '0');
                 sortOrder = sortOrder.PadRight(9, '0');
-                // Children of a non-modifiable parent are not removed from the outer loop, so one
-                // of them can appear twice: once under its parent and once in its own place.
+                // A child of a non-modifiable parent that comes first is added in its own place
+                // here, then replaced when its parent adds it below.
                 entities.Add(new MetadataEntity(applicationId, originalId, originalType, meta, isMetadataContent) { SortOrder = sortOrder });
 
                 //Khi field ko đc modify
@@ -212,8 +212,9 @@ namespace GALREVAN.Metadata.Common
                         childSortOrder = parentSorder + childSortOrder;
                         childSortOrder = childSortOrder.PadRight(9, '0');
 
-                        // Children are added without the duplicate check, and the parent is not
-                        // required to appear before them in the input.
+                        // The parent is not required to appear before its children in the input,
+                        // so a child already added in its own place is replaced.
+                        entities.RemoveAll(x => x.MetaFieldName == child.FieldName && x.FieldValues == child.FieldValues);
                         entities.Add(new MetadataEntity(applicationId, originalId, originalType, child, isMetadataContent) { SortOrder = childSortOrder });
                     }
                 }
