@@ -54,6 +54,10 @@ public class ListExtensionsTests
         Assert.Equal(("", "Second"), (values[0].FieldValues, values[0].FieldValueTexts));
         Assert.Equal("Report", values.GetMetadataValue("title"));
         Assert.Equal("", values.GetMetadataValueTexts("title"));
+
+        values.SetMetaFieldValue("CODE", "A3");
+        Assert.Equal(2, values.Count);
+        Assert.Equal("A3", values.GetMetadataValue("code"));
     }
 
     private class Owner : IMetadataContentObjs

@@ -83,9 +83,8 @@ namespace GALREVAN.Metadata.Common
             // A list created here is never returned, so a null input list receives nothing.
             if (metaFields == null) metaFields = new List<MetaField>();
 
-            // Case sensitive, unlike the getters, so names differing only in case are added as
-            // separate fields.
-            MetaField meta = metaFields.FirstOrDefault(x => x.FieldName == fieldName);
+            // Ignores case, like the getters, so names differing only in case update one field.
+            MetaField meta = metaFields.FirstOrDefault(x => x.FieldName.Equals(fieldName, System.StringComparison.OrdinalIgnoreCase));
 
             if (meta != null)
             {

@@ -74,9 +74,9 @@ namespace GALREVAN.Metadata.Common
             // dropped and the caller sees nothing.
             if (metadataValues == null) metadataValues = new List<MetadataValue>();
 
-            // Unlike the getters, this lookup is case sensitive, so setting "Code" when "code"
-            // exists adds a second entry.
-            MetadataValue meta = metadataValues.FirstOrDefault(x => x.FieldName == fieldName);
+            // Like the getters, this lookup ignores case, so setting "Code" when "code" exists
+            // updates that entry.
+            MetadataValue meta = metadataValues.FirstOrDefault(x => x.FieldName.Equals(fieldName, System.StringComparison.OrdinalIgnoreCase));
 
             if (meta != null)
             {
