@@ -22,15 +22,17 @@ namespace GALREVAN.Metadata.Business.MetadataFilterHelper
         {
             string whereCondition = "";
             int index = 0;
+            // Only groups with filters produce a condition; the last of them takes no operator.
+            int groupsWithFilters = metadataFilterQueries.Count(x => x.Filters.Any());
             foreach(var metadataFilterQuery in metadataFilterQueries)
             {
                 var condition = BuildMetadataFilterCondition<T>(index, metadataFilterQuery, conditionParameters);
                 if (!string.IsNullOrEmpty(condition))
                 {
-                    // The index counts only groups that produced a condition, so it is compared
-                    // with the number of groups that have filters. It also keys the parameter
-                    // names, and skipped groups add no parameters, so the names stay unique.
-                    if (metadataFilterQueries.Count(x => x.Filters.Any()) == index + 1)
+                    // The index counts only groups that produced a condition. It also keys the
+                    // parameter names, and skipped groups add no parameters, so the names stay
+                    // unique.
+                    if (groupsWithFilters == index + 1)
                     {
                         whereCondition += condition;
                         break;
