@@ -60,19 +60,19 @@ namespace GALREVAN.Metadata.Common
         /// <summary>
         /// Chuyển list ACLItem thành ACLItemEntity
         /// </summary>
-        /// <param name="aCLItems"></param>
+        /// <param name="aclItems"></param>
         /// <param name="applicationId"></param>
         /// <param name="originalId"></param>
         /// <param name="originalType"></param>
         /// <returns></returns>
-        public static IEnumerable<ACLItemEntity> ConvertToAclItemEntities(this List<ACLItem> aCLItems, Guid applicationId, string originalId, string originalType)
+        public static IEnumerable<ACLItemEntity> ConvertToAclItemEntities(this List<ACLItem> aclItems, Guid applicationId, string originalId, string originalType)
         {
             // Null or empty input yields null, not an empty sequence.
-            if (aCLItems == null || !aCLItems.Any()) return null;
+            if (aclItems == null || !aclItems.Any()) return null;
 
             // The id covers every ACL field, so two entries differing in any one field get
             // different ids, and identical entries share one id.
-            return aCLItems.Select(x => new ACLItemEntity(applicationId, originalId, originalType, x)
+            return aclItems.Select(x => new ACLItemEntity(applicationId, originalId, originalType, x)
             {
                 Id = GuidUtils.GenerateGuidFromString($"{applicationId}{originalId}{originalType}{x.ObjectId}{x.ObjectName}{x.ObjectCode}{x.AccessType}{x.ObjectType}")
             });
@@ -123,7 +123,7 @@ namespace GALREVAN.Metadata.Common
         }
 
         /// <summary>
-        /// Convert MetataEntities thành list MetaField
+        /// Convert MetadataEntities thành list MetaField
         /// </summary>
         /// <param name="metadataEntities"></param>
         /// <param name="originalId"></param>
@@ -204,12 +204,12 @@ namespace GALREVAN.Metadata.Common
                     foreach (MetaField child in metaFields.Where(x => x.ParentId == meta.Id))
                     {
                         string childSortOrder = child.SortOrder.ToString();
-                        string parentSorder = meta.SortOrder.ToString().PadLeft(3, '0');
+                        string parentSortOrder = meta.SortOrder.ToString().PadLeft(3, '0');
 
                         childSortOrder = childSortOrder.PadLeft(3, '0');
                         // Child key example: parent 5 and child 12 give "005" + "012" = "005012",
                         // padded to "005012000", so it sorts after the parent's "005000000".
-                        childSortOrder = parentSorder + childSortOrder;
+                        childSortOrder = parentSortOrder + childSortOrder;
                         childSortOrder = childSortOrder.PadRight(9, '0');
 
                         // The parent is not required to appear before its children in the input,
