@@ -39,7 +39,7 @@ namespace GALREVAN.Metadata.Common.Extensions
 
                     QueryContainer curCompareQuery = BuildMetadataFilter(curFilterObject, queryMinimumShouldMatch);
 
-                    var tmpShouldContainer = new List<QueryContainer>() { mustQuery, curCompareQuery };
+                    var groupQueries = new List<QueryContainer>() { mustQuery, curCompareQuery };
 
                     // The operator stored on the previous group decides how it joins the next one,
                     // so the last group's CombineOperators is never read. Groups fold left: with A
@@ -47,13 +47,13 @@ namespace GALREVAN.Metadata.Common.Extensions
                     // and OR.
                     if (preFilterQuery.CombineOperators == "AND")
                     {
-                        mustQuery = new BoolQuery { Must = tmpShouldContainer };
+                        mustQuery = new BoolQuery { Must = groupQueries };
 
                         preFilterQuery = curFilterObject;
                     }
                     else
                     {
-                        mustQuery = new BoolQuery { Should = tmpShouldContainer };
+                        mustQuery = new BoolQuery { Should = groupQueries };
 
                         preFilterQuery = curFilterObject;
                     }
@@ -75,9 +75,7 @@ namespace GALREVAN.Metadata.Common.Extensions
 
             foreach (var metadataFilterObject in metadataFilterQuery.Filters)
             {
-                var compareQuery = metadataFilterObject.BuildMetadataCompare(queryMinimumShouldMatch);
-
-                compareList.Add(compareQuery);
+                compareList.Add(metadataFilterObject.BuildMetadataCompare(queryMinimumShouldMatch));
             }
 
             // Any value other than exactly "AND", including null or lower case, combines the

@@ -18,10 +18,10 @@ public static class MetadataFilterV2Extensions
     public static string BuildMetadataV2Query<T>(this List<MetadataFilterQuery> filterQueries, Dictionary<string, object> conditionParameters)
     {
         var entityType = typeof(T);
-        var properties = entityType?.GetProperties();
+        var properties = entityType.GetProperties();
         // The first property marked with the Key attribute supplies the column that links each
         // outer row to its metadata rows.
-        var keyProperty = properties?.FirstOrDefault(x => x.IsDefined(typeof(System.ComponentModel.DataAnnotations.KeyAttribute)));
+        var keyProperty = properties.FirstOrDefault(x => x.IsDefined(typeof(System.ComponentModel.DataAnnotations.KeyAttribute)));
         string? primaryName = keyProperty?.Name;
         if (string.IsNullOrEmpty(primaryName))
         {
@@ -36,12 +36,12 @@ public static class MetadataFilterV2Extensions
             string itemCompare = BuildMetadataFilter(i, filterQueries[i], conditionParameters);
             if (itemCompare != string.Empty)
             {
-                string indexField = "@GroupCheck_" + i;
+                string groupCheckField = "@GroupCheck_" + i;
                 // An AND group needs every filter to match, so the count of matching metadata rows
                 // must reach the count of filters that have compares; for example, three filters
                 // need three rows. Any other link needs only one.
-                string indexValue = filterQueries[i].LinkCombineOperators == "AND" ? filterQueries[i].Filters.Count(x => x.Compare?.Count > 0).ToString() : "1";
-                conditionParameters.Add(indexField, indexValue);
+                string groupCheckValue = filterQueries[i].LinkCombineOperators == "AND" ? filterQueries[i].Filters.Count(x => x.Compare?.Count > 0).ToString() : "1";
+                conditionParameters.Add(groupCheckField, groupCheckValue);
 
                 // The operator joining group i to the earlier groups comes from the
                 // CombineOperators of group i-1, not group i.
@@ -54,7 +54,7 @@ public static class MetadataFilterV2Extensions
                                  $"[ApplicationId] = @ApplicationId AND " +
                                  $"[OriginalId] = TRY_CONVERT(nvarchar(50),PrefixTable.[{primaryName}]) AND " +
                                  $"[OriginalType] = @OriginalType AND " +
-                                 $"({itemCompare})) >= {indexField}) ";
+                                 $"({itemCompare})) >= {groupCheckField}) ";
             }
         }
         // With no usable group, no placeholders are left in the dictionary and an empty string is
@@ -99,8 +99,7 @@ public static class MetadataFilterV2Extensions
         string strWhere = string.Empty;
         for(int i=0;i < filterObject.Compare?.Count;i++)
         {
-            string strCompare = BuildCompare(indexQuery, indexFilter, i, filterObject, conditionParameters);
-            strWhere += strCompare;
+            strWhere += BuildCompare(indexQuery, indexFilter, i, filterObject, conditionParameters);
         }
         if(string.IsNullOrEmpty(strWhere))
         {
