@@ -77,8 +77,7 @@ namespace GALREVAN.Metadata.Business.MetadataFilterHelper
             string compareString = "";
             for (int i = 0; i < metadataFilterQuery.Filters.Count; i++)
             {
-                var condition = "";
-                condition += BuildConditionCompare(indexFilterQuery, i, metadataFilterQuery.Filters[i], parameters);
+                var condition = BuildConditionCompare(indexFilterQuery, i, metadataFilterQuery.Filters[i], parameters);
                 if (i < metadataFilterQuery.Filters.Count - 1)
                 {
 
@@ -106,8 +105,7 @@ namespace GALREVAN.Metadata.Business.MetadataFilterHelper
         private static string BuildConditionCompare(int indexFilterQuery, int indexFilter, MetadataFilterObject metadataFilterObject, Dictionary<string, object> parameters)
         {
             var condition = "";
-            int indexCompare = 0;
-            for (indexCompare = 0 ; indexCompare < metadataFilterObject.Compare.Count; indexCompare++)
+            for (int indexCompare = 0; indexCompare < metadataFilterObject.Compare.Count; indexCompare++)
             {
                 switch (metadataFilterObject.Compare[indexCompare].DataType.ToUpper())
                 {

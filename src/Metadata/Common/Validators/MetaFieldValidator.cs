@@ -21,11 +21,7 @@ namespace GALREVAN.Metadata.Common.Validators
             // each name's first appearance.
             return metaFields
                 .GroupBy(meta => meta.FieldName)
-                .Select(group =>
-                {
-                    var lastItem = group.Last();
-                    return lastItem;
-                })
+                .Select(group => group.Last())
                 .ToList();
         }
 
